@@ -3,7 +3,7 @@ namespace LanneVan
     using jQueryApi;
     using Nsb;
     using Nsb.Classes;
-    using BelriniaDollops;
+    using PnxDollops;
     using System;
     using System.Collections.Generic;
     using System.Html;
@@ -97,7 +97,7 @@ namespace LanneVan
                 opt.coverSpinner = PayPal.SpinnerUrl;
                 opt.closeFn = fnClose;
                 opt.childParams = (Dictionary<string, object>)new Dictionary(
-                    "PayPalUserId", BelriniaUser.UserInstance.UserData.id,
+                    "PayPalUserId", PnxUser.UserInstance.UserData.id,
                     "PayPalInvoiceId", Formulas.NewId
                 );
             });

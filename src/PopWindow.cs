@@ -2,7 +2,7 @@ namespace LanneVan
 {
     using jQueryApi;
     using Nsb;
-    using BelriniaDollops;
+    using PnxDollops;
     using System;
     using System.Collections.Generic;
     using System.Html;

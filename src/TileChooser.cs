@@ -3,7 +3,7 @@ namespace LanneVan
     using jQueryApi;
     using Nsb;
     using Nsb.Classes;
-    using BelriniaDollops;
+    using PnxDollops;
     using System;
     using System.Collections.Generic;
     using ThemeChain;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace LanneVan {
 
-    public abstract class BelriniaUserData {
+    public class PnxUserData {
         public string description;
         public string email;
         public string first_name;
@@ -20,7 +20,7 @@ namespace LanneVan {
         public string username;
     }
 
-    public abstract class BelriniaPurchaseRecord {
+    public abstract class PnxPurchaseRecord {
         public Dictionary<string, BelriniaPurchaseData> purchases;
     }
 
@@ -128,7 +128,7 @@ div.FullRoundedPageArea {
 	-moz-border-radius: 20px;
 	border-radius: 20px;
 }
-div.BelriniaSpreader {
+div.PnxSpreader {
     position: relative;
     width: 100%;
     height: 100%;
@@ -251,12 +251,12 @@ div.EditArea textarea.EditText {
     display: inline-block;
     margin: 0 0 0 0;
 }
-#TileMakerProps div.BelriniaPropOuter {
+#TileMakerProps div.PnxPropOuter {
     display: block;
     text-align: center;
     margin: 2px auto 8px auto;
 }
-#TileMakerProps table.BelriniaPropTable {
+#TileMakerProps table.PnxPropTable {
     margin: 0;
     padding: 0;
     border: none;
@@ -264,12 +264,12 @@ div.EditArea textarea.EditText {
     border: 1px dotted rgba(0,0,0,0.2);
 }
 
-#TileMakerProps div.BelriniaPropCenter {
+#TileMakerProps div.PnxPropCenter {
     text-align: center;
     margin: 8px auto;
 }
 
-#TileMakerProps td.BelriniaProp {
+#TileMakerProps td.PnxProp {
     position: relative;
     width: 14px;
     height: 15px;
@@ -279,11 +279,11 @@ div.EditArea textarea.EditText {
     cursor: default;
     font-size: 11pt;
 }
-#TileMakerProps td.BelriniaProp:hover {
+#TileMakerProps td.PnxProp:hover {
     outline: 1px solid rgba(255,215,0,0.75);
     background-color: rgba(255,255,255,0.45);
 }
-#TileMakerProps td.BelriniaProp.Selected {
+#TileMakerProps td.PnxProp.Selected {
 /*    position: absolute;
     width: 18px;
     height: 17px;
@@ -294,15 +294,15 @@ div.EditArea textarea.EditText {
 }
 
 /* image buttons */
-#TileMakerProps img.BelriniaProp {
+#TileMakerProps img.PnxProp {
     opacity: 0.65;
     border: 1px solid transparent;
 }
-#TileMakerProps img.BelriniaProp:hover {
+#TileMakerProps img.PnxProp:hover {
     border: 1px solid rgba(255,215,0,0.65);
     background-color: #CCC;
 }
-#TileMakerProps img.BelriniaProp.Selected {
+#TileMakerProps img.PnxProp.Selected {
     opacity: 1.00;
 }
 

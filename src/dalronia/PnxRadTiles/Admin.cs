@@ -238,7 +238,7 @@ namespace LanneVan
                     DataType = "json",
                     Success = delegate( object data, string textStatus, jQueryXmlHttpRequest request )
                     {
-                        var dr = (PkgResult)data;
+                        var dr = (TileAdminResult)data;
                         if ( data == null || ! dr.result )
                         {
                             Pop.Ok(data == null ? "no message" : dr.msg);

@@ -1,0 +1,115 @@
+using Xunit;
+
+namespace LanneVan.Tests
+{
+    [Collection("site")]
+    public class AdminTests
+    {
+        readonly Site _site;
+
+        public AdminTests(Site site) { _site = site; }
+
+        async Task<PuppeteerSharp.IPage> LogInAsync(string password = Site.AdminPassword)
+        {
+            _site.LogIntoFacebook("");
+            var page = await _site.OpenAsync("/admin");
+            await page.ClickOn("#password");
+            await page.Keyboard.TypeAsync(password);
+            await page.ClickOn("#Login");
+            return page;
+        }
+
+        async Task LookUpAsync(PuppeteerSharp.IPage page, string id)
+        {
+            await page.ClickOn("#FacebookId");
+            await page.Keyboard.TypeAsync(id);
+            await page.ClickOn("#LookUpUserBtn");
+        }
+
+        [Fact]
+        public async Task TheRightPasswordOpensTheProtectedArea()
+        {
+            var page = await LogInAsync();
+            await page.Until("jQuery('#Protected').is(':visible') && !jQuery('#LoginArea').is(':visible')");
+            Assert.Equal(Site.AdminPassword, await page.Js<string>("JSON.parse(sessionStorage.getItem('AdminPassword'))"));
+            await page.ReloadAsync();
+            await page.Until("jQuery('#Protected').is(':visible')");
+        }
+
+        [Fact]
+        public async Task AWrongPasswordPopsTheMessageAndKeepsTheLogin()
+        {
+            var page = await LogInAsync("not-the-password");
+            await page.Until("jQuery('body').text().includes('password')");
+            Assert.True(await page.Js<bool>("jQuery('#LoginArea').is(':visible') && !jQuery('#Protected').is(':visible')"));
+        }
+
+        [Fact]
+        public async Task LookingUpAUserShowsTheGraphDataOrItsError()
+        {
+            var page = await LogInAsync();
+            await LookUpAsync(page, "FB1001");
+            await page.Until("jQuery('#ShowUser span').text() == 'Ada Lovelace' && jQuery('#Dump').text().includes('first_name')");
+            Assert.Equal("1001", await page.Js<string>("jQuery('#FacebookId').val()"));
+            Assert.Equal("http://www.facebook.com/1001", await page.Js<string>("jQuery('#ShowUser a').attr('href')"));
+            Assert.Equal("/graph/1001/picture", await page.Js<string>("jQuery('#ShowUser img').attr('src')"));
+            Assert.True(await page.Js<bool>("jQuery('#ChangeUser').is(':visible')"));
+
+            await page.Js<object>("jQuery('#FacebookId').val(''); null");
+            await LookUpAsync(page, "424242");
+            await page.Until("jQuery('#ErrorMsg').text().includes('424242')");
+            Assert.False(await page.Js<bool>("jQuery('#ChangeUser').is(':visible')"));
+        }
+
+        [Fact]
+        public async Task ChangingStatusWritesThePurchaseAndDumpsIt()
+        {
+            var page = await LogInAsync();
+            await LookUpAsync(page, "1001");
+            await page.Until("jQuery('#ChangeUser').is(':visible')");
+            await page.SelectAsync("#TileStatusSec", "Lifetime");
+            await page.ClickOn("#ChangeStatusBtn");
+            await page.Until("jQuery('#Dump').text().includes('TileSubscription')");
+            var purchase = _site.Blob("db/purchases", "FB1001")["purchases"]["TileSubscription"];
+            Assert.Equal(new[] { "1", "100000000000000", "Completed", "Console" },
+                new[] { "count", "date", "status", "txnId" }.Select(k => purchase[k].ToString()));
+
+            await page.SelectAsync("#TileStatusSec", "none");
+            await page.ClickOn("#ChangeStatusBtn");
+            await page.Until("jQuery('#PnxFlash').length > 0");
+        }
+
+        [Fact]
+        public async Task ChangingStatusWithNoUserFlashesAndARefusalShowsItsMessage()
+        {
+            var page = await LogInAsync();
+            await page.Until("jQuery('#Protected').is(':visible')");
+            await page.ClickOn("#ChangeStatusBtn");
+            await page.Until("jQuery('#PnxFlash').length > 0");
+
+            await LookUpAsync(page, "1001");
+            await page.Until("jQuery('#ChangeUser').is(':visible')");
+            await page.Js<object>("sessionStorage.setItem('AdminPassword', JSON.stringify('wrong')); jQuery('#password').val(''); null");
+            await page.SelectAsync("#TileStatusSec", "CustomTile");
+            await page.ClickOn("#ChangeStatusBtn");
+            await page.Until("jQuery('#ErrorMsg').length > 0");
+        }
+
+        [Fact]
+        public async Task TemplatesAreListedAddedByDropAndTrashed()
+        {
+            var page = await LogInAsync();
+            string dir = Path.Combine(_site.DataDir, "templates");
+            var before = Directory.GetFiles(dir).Select(Path.GetFileName).ToList();
+            int count = before.Count;
+            await page.Until($"jQuery('#Templates img').length == {count}");
+
+            await page.DropImageFile("#DropHere", 40, 30);
+            await page.Until($"jQuery('#Templates img').length == {count + 1}");
+            string added = Directory.GetFiles(dir).Select(Path.GetFileName).Except(before).Single();
+            await page.DropLink("#Trashcan", _site.Url + "/wp-content/plugins/lannevan/images/templates/" + added);
+            await page.Until($"jQuery('#Templates img').length == {count}");
+            Assert.False(File.Exists(Path.Combine(dir, added)));
+        }
+    }
+}
