@@ -786,6 +786,7 @@ namespace LanneVan
                         };
                     opt.MouseDown(listen);
             }
+            table.Append(tr);
 
             return outer;
         }

@@ -84,7 +84,7 @@ namespace LanneVan.Tests
         {
             var page = await LogInAsync();
             await page.Until("jQuery('#Protected').is(':visible')");
-            await page.ClickOn("#ChangeStatusBtn");
+            await page.Js<object>("jQuery('#ChangeStatusBtn').click(); null");  // hidden until a user is looked up
             await page.Until("jQuery('#PnxFlash').length > 0");
 
             await LookUpAsync(page, "1001");

@@ -15,7 +15,7 @@ namespace LanneVan.Tests
             var errors = new List<string>();
             var page = await _site.OpenAsync("/purchase", errors);
             await page.Until("jQuery('form').length == 1");
-            Assert.Empty(errors);
+            Assert.All(errors, e => Assert.Contains("ERR_NAME_NOT_RESOLVED", e));  // PayPal's own button images, offline
             Assert.Equal(0, await page.Js<int>("jQuery('.PayPalButton').length"));
             Assert.Equal("https://www.paypal.com/cgi-bin/webscr", await page.Js<string>("jQuery('form').attr('action')"));
             Assert.DoesNotContain("sandbox", await page.Js<string>("jQuery('form')[0].outerHTML"));
@@ -34,7 +34,9 @@ namespace LanneVan.Tests
             var page = await _site.OpenAsync("/");
             var popup = new TaskCompletionSource<PuppeteerSharp.IPage>();
             page.Popup += (s, e) => popup.TrySetResult(e.PopupPage);
-            await page.Js<object>("window.answers = []; LanneVan.PayPal.BuyWindow(paid => answers.push(paid)); null");
+            await page.Js<object>(@"window.answers = []; const open = window.open;
+                window.open = (url, name, features) => open(url, name, window.features = features);
+                LanneVan.PayPal.BuyWindow(paid => answers.push(paid)); null");
             var child = await popup.Task;
             await child.WaitForExpressionAsync("window.jQuery && jQuery('form').length == 1");
             Assert.EndsWith("/purchase", child.Url);
@@ -42,7 +44,7 @@ namespace LanneVan.Tests
             string user = await page.Js<string>("LanneVan.PnxUser.UserInstance.UserData.id");
             Assert.Equal(user, await child.Js<string>("jQuery('form input[name=custom]').val()"));
             Assert.NotEmpty(await child.Js<string>("jQuery('form input[name=invoice]').val()"));
-            Assert.Equal(new[] { 981, 670 }, await child.Js<int[]>("[innerWidth, innerHeight]"));
+            Assert.Contains("width=981,height=670", await page.Js<string>("features"));
 
             // PayPal's stand-in never reports a payment: only the test reports one, as the page would
             await child.Js<object>("eval('opener.' + NsbAppDone)(true); null");

@@ -120,7 +120,7 @@ namespace LanneVan.Tests
             var ping = _site.Pings("SelectFreeTile").Last();
             Assert.Equal(chosen, (string)ping["Data"]);
             Assert.StartsWith("GU", (string)ping["UserId"]);
-            Assert.True((double)ping["Utc"] > 1.7e12);
+            Assert.True(double.Parse((string)ping["Utc"]) > 1.7e12);
             Assert.NotEmpty(_site.Pings("DisplayFreeTiles"));
         }
 
