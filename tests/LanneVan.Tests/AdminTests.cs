@@ -61,19 +61,32 @@ namespace LanneVan.Tests
             Assert.False(await page.Js<bool>("jQuery('#ChangeUser').is(':visible')"));
         }
 
-        [Fact]
-        public async Task ChangingStatusWritesThePurchaseAndDumpsIt()
+        [Theory]
+        [InlineData("Lifetime", "TileSubscription", 1, 1e14)]
+        [InlineData("ResetCustomTile", "CustomTile", 0, 0.0)]
+        [InlineData("CustomTile", "CustomTile", -1, 0.0)]
+        [InlineData("2592000", "TileSubscription", -1, 2592000e3 - 365.25 * 24 * 3600e3)]
+        public async Task ChangingStatusWritesThePurchaseAndDumpsIt(string choice, string item, int count, double date)
         {
             var page = await LogInAsync();
             await LookUpAsync(page, "1001");
             await page.Until("jQuery('#ChangeUser').is(':visible')");
-            await page.SelectAsync("#TileStatusSec", "Lifetime");
+            File.Delete(Path.Combine(_site.DataDir, "blobs", "db", "purchases", "FB1001.json"));
+            await page.SelectAsync("#TileStatusSec", choice);
             await page.ClickOn("#ChangeStatusBtn");
-            await page.Until("jQuery('#Dump').text().includes('TileSubscription')");
-            var purchase = _site.Blob("db/purchases", "FB1001")["purchases"]["TileSubscription"];
-            Assert.Equal(new[] { "1", "100000000000000", "Completed", "Console" },
-                new[] { "count", "date", "status", "txnId" }.Select(k => purchase[k].ToString()));
+            await page.Until($"jQuery('#Dump').text().includes('{item}')");
+            var purchase = _site.Blob("db/purchases", "FB1001")["purchases"][item];
+            Assert.Equal(new[] { count.ToString(), "Completed", "Console" }, new[] { "count", "status", "txnId" }.Select(k => purchase[k].ToString()));
+            if (count < 0) date += DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();  // from now
+            Assert.InRange((double)purchase["date"], date - 60000, date + 1);
+        }
 
+        [Fact]
+        public async Task ChangingStatusToNoneFlashes()
+        {
+            var page = await LogInAsync();
+            await LookUpAsync(page, "1001");
+            await page.Until("jQuery('#ChangeUser').is(':visible')");
             await page.SelectAsync("#TileStatusSec", "none");
             await page.ClickOn("#ChangeStatusBtn");
             await page.Until("jQuery('#PnxFlash').length > 0");

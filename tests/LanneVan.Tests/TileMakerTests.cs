@@ -29,7 +29,7 @@ namespace LanneVan.Tests
             Assert.Equal(new[] { 3, 41, 25, 3, 4, 1 }, await page.Js<int[]>(@"['select.TileProp', 'td.FontSize', 'td.FrameWidth',
                 'img.PnxProp', 'div.TlColorTab', 'div.TlChoosePic img'].map(s => jQuery('#TileMakerProps ' + s).length)"));
             // laid out by TileMakerCss, its %PluginUrl% filled
-            Assert.Equal("block", await page.Js<string>("jQuery('#TileMakerProps div.PnxPropOuter').css('display')"));
+            Assert.Equal("collapse", await page.Js<string>("jQuery('#TileMakerProps table.PnxPropTable').css('border-collapse')"));
             Assert.Equal("none", await page.Js<string>("jQuery('#TileMakerProps div.TlFillColor').css('display')"));
             Assert.Contains("/wp-content/plugins/lannevan/images/SeamlessGreenPaper.jpg\")", await page.Js<string>("jQuery('body').css('background-image')"));
         }

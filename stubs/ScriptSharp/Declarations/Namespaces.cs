@@ -4,4 +4,3 @@ namespace System.Html.Media.Graphics { }
 namespace System.Runtime.ExceptionServices { }
 namespace System.Linq { }
 namespace Nsb.Worm { }
-namespace BelriniaDollops { }
