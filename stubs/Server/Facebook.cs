@@ -42,7 +42,6 @@ public static class Facebook
         app.MapGet("/graph/{id}", (string id) =>
         {
             var fb = Load();
-            if (id == "me") id = LoggedIn(fb);
             return fb["users"]?[id] is JsonObject user
                 ? Results.Text(user.ToJsonString(), "application/json")
                 : Results.Json(new { error = new {
@@ -60,15 +59,11 @@ public static class Facebook
           var me = %ME%;
           var graph = (window.NsbSettings && window.NsbSettings.GraphUrl) || "/graph/";
           window.FB = {
-            init: function () {},
             getUserID: function () { return me; },
-            getLoginStatus: function (cb) {
-              cb({ status: me ? "connected" : "unknown", authResponse: me ? { userID: me } : null });
-            },
-            // FB.api(path [, method] [, params], callback): GET graph + path, callback(json)
-            api: function (path) {
-              var cb = arguments[arguments.length - 1], x = new XMLHttpRequest();
-              var done = function (r) { if (typeof cb == "function") cb(r); };
+            // FB.api(path, callback): GET graph + path, callback(json)
+            api: function (path, cb) {
+              var x = new XMLHttpRequest();
+              var done = function (r) { cb(r); };
               x.open("GET", graph + String(path).replace(/^\/+/, ""));
               x.onload = function () {
                 try { done(JSON.parse(x.responseText)); }
@@ -78,7 +73,6 @@ public static class Facebook
               x.send();
             }
           };
-          if (typeof window.fbAsyncInit == "function") setTimeout(window.fbAsyncInit, 0);
         })();
         """;
 }

@@ -9,10 +9,10 @@ namespace LanneVan.Tests
 
         public AdminTests(Site site) { _site = site; }
 
-        async Task<PuppeteerSharp.IPage> LogInAsync(string password = Site.AdminPassword)
+        async Task<PuppeteerSharp.IPage> LogInAsync(string password = Site.AdminPassword, List<string> errors = null)
         {
             _site.LogIntoFacebook("");
-            var page = await _site.OpenAsync("/admin");
+            var page = await _site.OpenAsync("/admin", errors);
             await page.ClickOn("#password");
             await page.Keyboard.TypeAsync(password);
             await page.ClickOn("#Login");
@@ -29,8 +29,10 @@ namespace LanneVan.Tests
         [Fact]
         public async Task TheRightPasswordOpensTheProtectedArea()
         {
-            var page = await LogInAsync();
+            var errors = new List<string>();
+            var page = await LogInAsync(errors: errors);
             await page.Until("jQuery('#Protected').is(':visible') && !jQuery('#LoginArea').is(':visible')");
+            Assert.Empty(errors);
             Assert.Equal(Site.AdminPassword, await page.Js<string>("JSON.parse(sessionStorage.getItem('AdminPassword'))"));
             await page.ReloadAsync();
             await page.Until("jQuery('#Protected').is(':visible')");
