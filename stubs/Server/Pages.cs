@@ -13,11 +13,8 @@ public static class Pages
             GraphUrl: "/graph/" };
         """;
 
-    /// <summary>Library scripts in load order (jQuery, then the jQuery UI parts: position and draggable).</summary>
-    static readonly string[] Libs = { "jquery/jquery.js", "jquery-ui/version.js", "jquery-ui/data.js",
-        "jquery-ui/plugin.js", "jquery-ui/safe-active-element.js", "jquery-ui/safe-blur.js", "jquery-ui/scroll-parent.js",
-        "jquery-ui/ie.js", "jquery-ui/widget.js", "jquery-ui/widgets/mouse.js", "jquery-ui/widgets/draggable.js",
-        "jquery-ui/position.js" };
+    /// <summary>Library scripts in load order (jQuery, then jQuery UI's position, which jQueryUi.Jewl calls).</summary>
+    static readonly string[] Libs = { "jquery/jquery.js", "jquery-ui/version.js", "jquery-ui/position.js" };
 
     static IResult Page(string title, string body, string call)
     {
