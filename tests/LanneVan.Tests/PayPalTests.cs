@@ -55,15 +55,17 @@ namespace LanneVan.Tests
         }
 
         [Fact]
-        public async Task ClosingTheBuyWindowAnswersNotPaid()
+        public async Task CancellingTheCoverClosesTheBuyWindowAndAnswersNotPaid()
         {
             var page = await _site.OpenAsync("/");
             var popup = new TaskCompletionSource<PuppeteerSharp.IPage>();
             page.Popup += (s, e) => popup.TrySetResult(e.PopupPage);
             await page.Js<object>("window.answers = []; LanneVan.PayPal.BuyWindow(paid => answers.push(paid)); null");
-            await (await popup.Task).CloseAsync();
+            var child = await popup.Task;
+            await page.ClickOn("div.PnxPop button:contains(cancel)");
             await page.Until("answers.length == 1");
             Assert.Equal(new[] { false }, await page.Js<bool[]>("answers"));
+            Assert.True(child.IsClosed);
         }
     }
 }
