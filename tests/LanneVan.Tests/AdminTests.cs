@@ -73,7 +73,8 @@ namespace LanneVan.Tests
             var page = await LogInAsync();
             await LookUpAsync(page, "1001");
             await page.Until("jQuery('#ChangeUser').is(':visible')");
-            File.Delete(Path.Combine(_site.DataDir, "blobs", "db", "purchases", "FB1001.json"));
+            string record = Path.Combine(_site.DataDir, "blobs", "db", "purchases", "FB1001.json");
+            if (File.Exists(record)) File.Delete(record);
             await page.SelectAsync("#TileStatusSec", choice);
             await page.ClickOn("#ChangeStatusBtn");
             await page.Until($"jQuery('#Dump').text().includes('{item}')");
@@ -84,18 +85,7 @@ namespace LanneVan.Tests
         }
 
         [Fact]
-        public async Task ChangingStatusToNoneFlashes()
-        {
-            var page = await LogInAsync();
-            await LookUpAsync(page, "1001");
-            await page.Until("jQuery('#ChangeUser').is(':visible')");
-            await page.SelectAsync("#TileStatusSec", "none");
-            await page.ClickOn("#ChangeStatusBtn");
-            await page.Until("jQuery('#PnxFlash').length > 0");
-        }
-
-        [Fact]
-        public async Task ChangingStatusWithNoUserFlashesAndARefusalShowsItsMessage()
+        public async Task ChangingStatusWithNoUserOrNoneFlashesAndARefusalShowsItsMessage()
         {
             var page = await LogInAsync();
             await page.Until("jQuery('#Protected').is(':visible')");
@@ -104,6 +94,11 @@ namespace LanneVan.Tests
 
             await LookUpAsync(page, "1001");
             await page.Until("jQuery('#ChangeUser').is(':visible')");
+            await page.Js<object>("jQuery('#PnxFlash').remove(); null");
+            await page.SelectAsync("#TileStatusSec", "none");
+            await page.ClickOn("#ChangeStatusBtn");
+            await page.Until("jQuery('#PnxFlash').length > 0");
+
             await page.Js<object>("sessionStorage.setItem('AdminPassword', JSON.stringify('wrong')); jQuery('#password').val(''); null");
             await page.SelectAsync("#TileStatusSec", "CustomTile");
             await page.ClickOn("#ChangeStatusBtn");
