@@ -535,17 +535,8 @@ sealed class Emitter
 	string Invoke(InvocationExpressionSyntax inv)
 	{
 		var model = Model(inv);
-		var op = model.GetOperation(inv);
-		IMethodSymbol m;
-		List<(IParameterSymbol P, string Js)> args;
-		if (op is IInvocationOperation io) { m = io.TargetMethod; args = ArgJs(io.Arguments); }
-		else
-		{
-			var si = model.GetSymbolInfo(inv);
-			m = (si.Symbol ?? (si.CandidateSymbols.Length == 1 ? si.CandidateSymbols[0] : null)) as IMethodSymbol;
-			if (m == null) return Wrap(inv.Expression) + "(" + string.Join(", ", inv.ArgumentList.Arguments.Select(a => Expr(a.Expression))) + ")";
-			args = SyntaxArgs(m, inv.ArgumentList);
-		}
+		var m = Target(inv, inv.ArgumentList, out var args);
+		if (m == null) return Wrap(inv.Expression) + "(" + string.Join(", ", inv.ArgumentList.Arguments.Select(a => Expr(a.Expression))) + ")";
 		if (m.Name == "Literal" && m.ContainingType.Name == "Script" && m.ContainingNamespace.ToDisplayString() == "System")
 			return model.GetConstantValue(inv.ArgumentList.Arguments[0].Expression).Value is string lit
 				? "(" + lit + ")" : throw Fail(inv, "Script.Literal needs a constant string");
@@ -572,6 +563,22 @@ sealed class Emitter
 		return (def.IsStatic ? TypeRef(def.ContainingType) : recv) + "." + call;
 	}
 
+	// the called method or constructor and its arguments; a call with a dynamic argument has no operation,
+	// only its one candidate
+	IMethodSymbol Target(SyntaxNode node, ArgumentListSyntax argList, out List<(IParameterSymbol P, string Js)> args)
+	{
+		var model = Model(node);
+		switch (model.GetOperation(node))
+		{
+			case IInvocationOperation io: args = ArgJs(io.Arguments); return io.TargetMethod;
+			case IObjectCreationOperation o: args = ArgJs(o.Arguments); return o.Constructor;
+		}
+		var si = model.GetSymbolInfo(node);
+		var m = (si.Symbol ?? (si.CandidateSymbols.Length == 1 ? si.CandidateSymbols[0] : null)) as IMethodSymbol;
+		args = m == null ? null : SyntaxArgs(m, argList);
+		return m;
+	}
+
 	string Receiver(ExpressionSyntax target) => target switch
 	{
 		MemberAccessExpressionSyntax { Expression: BaseExpressionSyntax } => "super",
@@ -587,17 +594,8 @@ sealed class Emitter
 		var type = model.GetTypeInfo(oc).Type as INamedTypeSymbol;
 		if (type?.TypeKind == TypeKind.Delegate) return Expr(oc.ArgumentList.Arguments[0].Expression);
 		if (type == null) throw Fail(oc, "cannot resolve the created type");
-		var op = model.GetOperation(oc);
-		IMethodSymbol ctor;
-		List<(IParameterSymbol P, string Js)> args;
-		if (op is IObjectCreationOperation o) { ctor = o.Constructor; args = ArgJs(o.Arguments); }
-		else
-		{
-			var si = model.GetSymbolInfo(oc);
-			ctor = (si.Symbol ?? (si.CandidateSymbols.Length == 1 ? si.CandidateSymbols[0] : null)) as IMethodSymbol
-				?? throw Fail(oc, "cannot resolve the constructor");
-			args = SyntaxArgs(ctor, oc.ArgumentList);
-		}
+		var ctor = Target(oc, oc.ArgumentList, out var args);
+		if (args == null) throw Fail(oc, "cannot resolve the constructor");
 		var tpl = ctor == null ? null : Attr(ctor, "InlineCode");
 		var js = tpl != null ? Inline(tpl, "", args) : "new " + TypeRef(type) + "(" + CallArgs(args, IsImported(type)) + ")";
 		var init = oc.Initializer;
