@@ -14,12 +14,13 @@ namespace Nsb.Classes
 		const string ClassCss = @"
 div.PnxPop { position: fixed; z-index: 2000; min-width: 160px; max-width: 80%; padding: 14px 18px;
 	background: #fff; color: #222; border: 1px solid #888; border-radius: 8px; box-shadow: 0 4px 18px rgba(0,0,0,0.4); }
-div.PnxPop.PnxPopGlass { background: rgba(255,255,255,0.82); }
+div.PnxPopGlass { position: fixed; top: 0; left: 0; right: 0; bottom: 0; z-index: 1999; }
 div.PnxPop.PnxPopDrag { cursor: move; }
 div.PnxPop div.PnxPopBtns { text-align: center; margin-top: 10px; }
 ";
 		public jQueryObject Element;
 		jQueryObject _box;
+		jQueryObject _glass;
 		PopOptions   _popOpts;
 
 		public Pop Configure(Action<PopOptions> fn) {
@@ -29,7 +30,7 @@ div.PnxPop div.PnxPopBtns { text-align: center; margin-top: 10px; }
 			if (o.Style != null) Css.AddStyleOnce(o.Style, o.Style);
 
 			_box = jQuery.FromHtml("<div class='PnxPop'/>").AddClass(o.Classes ?? "");
-			if (o.Glass) _box.AddClass("PnxPopGlass");
+			if (o.Glass) _glass = jQuery.FromHtml("<div class='PnxPopGlass'/>").AppendTo(Document.Body).Click(e => Close());
 			if (o.Hider) { Cluster.Hider(true); _box.AddClass("AboveHider"); }
 			if (o.Css != null) _box.CSS(o.Css);
 			Element = jQuery.FromHtml("<div class='PnxPopContent'/>").Html(o.Msg ?? "").AppendTo(_box);
@@ -58,6 +59,7 @@ div.PnxPop div.PnxPopBtns { text-align: center; margin-top: 10px; }
 			if (_box == null) return;
 			_box.Remove();
 			_box = null;
+			if (_glass != null) _glass.Remove();
 			if (_popOpts.Hider) Cluster.Hider(false);
 			}
 

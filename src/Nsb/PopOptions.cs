@@ -14,7 +14,7 @@ namespace Nsb
 		public string            Style;      // css text added once to the page
 		public Dictionary        Css;        // css of the box
 		public bool              Hider;      // cover the page behind the box
-		public bool              Glass;      // translucent box
+		public bool              Glass;      // a clear pane under the box: a click outside the box closes it
 		public bool              Draggable;  // the box moves with the mouse
 		public bool              Cancel;     // show a cancel button
 		public jQueryEventHandler CancelFn;  // run by the cancel button before the box closes

@@ -116,6 +116,9 @@ namespace LanneVan.Tests
             await page.ClickOn($".TileChooserPop img[src$='{chosen}']");
             Assert.EndsWith("/images/templates/" + chosen, await page.Js<string>($"jQuery('{TileImg}').attr('src')"));
             Assert.EndsWith("/images/templates/" + chosen, await page.Js<string>("jQuery('div.TlChoosePic img').attr('src')"));
+            Assert.Equal(1, await page.Js<int>("jQuery('.TileChooserPop').length"));
+            await page.Mouse.ClickAsync(3, 3);
+            Assert.Equal(0, await page.Js<int>("jQuery('.TileChooserPop, .PnxPopGlass').length"));
             await Site.Until(() => _site.Pings("SelectFreeTile").Count > 0, "the SelectFreeTile ping");
             var ping = _site.Pings("SelectFreeTile").Last();
             Assert.Equal(chosen, (string)ping["Data"]);
