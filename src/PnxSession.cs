@@ -83,13 +83,15 @@ namespace LanneVan
 					aw.Done();
 					}).Commit();
 				else {
-					UserInstance.SetNewUser("FB", fbid);
+					UserInstance.LastUserId = UserInstance.UserData.id;
 					Ping("StartFbSession", string.Format("{0}, converted from {1}", FbApi.FbData.name, UserInstance.LastUserId));
+					if (fn != null) fn(Awaiter.Await.AsyncAw, FbApi.FbData);
 					}
 				}
 			else {
 				Ping("StartGuestSession");
 				FailSession();
+				if (fn != null) fn(Awaiter.Await.AsyncAw, null);
 				}
 			}//StartFbSession
 		}//PnxSession

@@ -99,6 +99,13 @@ namespace LanneVan
 
                     }, 21);
             }
+            else
+            {
+                // Blocked by the browser --- uncover and answer as closed.
+                if (Opt.coverMsg != null)
+                    Trunk.CloseCoverWindows();
+                Done(false);
+            }
         }
     }
 

@@ -230,7 +230,7 @@ namespace LanneVan
 
             jQueryPosition pos = this.Element.Position();
 
-            if (Element.GetCSS("positon") == "absolute")
+            if (Element.GetCSS("position") == "absolute")
             {
                 tLn.top = Math.Round(pos.Top).ParseInt();
                 tLn.left = Math.Round(pos.Left).ParseInt();

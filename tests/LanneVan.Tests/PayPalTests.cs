@@ -55,7 +55,7 @@ namespace LanneVan.Tests
         }
 
         [Fact]
-        public async Task CancellingTheCoverClosesTheBuyWindowAndAnswersNotPaid()
+        public async Task CancellingTheCoverOrABlockedBuyWindowAnswersNotPaid()
         {
             var page = await _site.OpenAsync("/");
             var popup = new TaskCompletionSource<PuppeteerSharp.IPage>();
@@ -66,6 +66,11 @@ namespace LanneVan.Tests
             await page.Until("answers.length == 1");
             Assert.Equal(new[] { false }, await page.Js<bool[]>("answers"));
             Assert.True(child.IsClosed);
+
+            await page.Js<object>("window.open = () => null; LanneVan.PayPal.BuyWindow(paid => answers.push(paid)); null");  // a blocked pop-up
+            await page.Until("answers.length == 2");
+            Assert.Equal(new[] { false, false }, await page.Js<bool[]>("answers"));
+            Assert.DoesNotContain("Purchase window active.", await page.Js<string>("jQuery('body').text()"));
         }
     }
 }

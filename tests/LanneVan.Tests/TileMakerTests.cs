@@ -229,6 +229,8 @@ namespace LanneVan.Tests
             Assert.StartsWith("GU", await page.Js<string>("LanneVan.PnxUser.UserInstance.UserData.id"));
             await Site.Until(() => _site.Pings("StartGuestSession").Count > pings, "the StartGuestSession ping");
             Assert.Null(await page.Js<string>("sessionStorage.getItem('PnxSessionId')"));
+            await page.Js<object>("window.answers = []; LanneVan.PnxSession.StartFbSession((aw, fbd) => answers.push(fbd)); null");
+            await page.Until("answers.length == 1 && answers[0] == null");
         }
 
         [Fact]
@@ -250,6 +252,11 @@ namespace LanneVan.Tests
                 Assert.Equal((string)user["name"], await page.Js<string>("JSON.parse(sessionStorage.getItem('PnxSessionData')).name"));
                 Assert.NotNull(await page.Js<object>("JSON.parse(sessionStorage.getItem('PnxSessionTime'))"));
                 Assert.Contains(_site.Pings("StartFbSession"), p => (string)p["UserId"] == "FB1001");
+
+                await page.Until("LanneVan.PnxUser.UserInstance.UserData.name");  // a second start, already in the session
+                await page.Js<object>("window.answers = []; LanneVan.PnxSession.StartFbSession((aw, fbd) => answers.push(fbd.id)); null");
+                await page.Until("answers[0] == '1001'");
+                Assert.Equal((string)user["name"], await page.Js<string>("LanneVan.PnxUser.UserInstance.UserData.name"));
             }
             finally { _site.LogIntoFacebook(""); }
         }

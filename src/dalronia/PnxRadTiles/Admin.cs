@@ -138,11 +138,13 @@ namespace LanneVan
                 break;
             default:
                 int lifetime = int.Parse(secs);
-                date = int.Parse(Date.Now.GetTime() - (365.25 * 24 * 60 * 60 * 1000.0)
-                    + lifetime * 1000);
+                date = (Date.Now.GetTime() - (365.25 * 24 * 60 * 60 * 1000.0)
+                    + lifetime * 1000).ParseInt();
                 item = "TileSubscription";
                 break;
             }
+
+            SlurpPassword();
 
             var data = new Dictionary(
                 "password", Storage.GetSession(AdminPasswordKey),
@@ -152,8 +154,6 @@ namespace LanneVan
                 "count", count,
                 "status", "Completed",
                 "txnId", "Console");
-
-            SlurpPassword();
 
             jQueryAjaxOptions opts = new jQueryAjaxOptions
                 {

@@ -39,7 +39,6 @@ namespace System
 	public partial struct Int32
 	{
 		[InlineCode("parseInt({s})")] public static extern int Parse(string s);
-		[InlineCode("parseInt({d})")] public static extern int Parse(double d);
 	}
 
 	[Imported]

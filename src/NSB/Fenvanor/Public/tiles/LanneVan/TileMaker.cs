@@ -133,6 +133,11 @@ namespace LanneVan
 					width = (int)Math.Round(width * MaxHeight / height);
 					height = MaxHeight;
 				}
+				if (width > MaxWidth)
+				{
+					height = (int)Math.Round(height * MaxWidth / width);
+					width = MaxWidth;
+				}
 			}
 			canvas.width = width;
 			canvas.height = height;
