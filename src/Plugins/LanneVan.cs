@@ -14,17 +14,17 @@ namespace LanneVan {
         public string locale;
         public string name;
         public string privacy;
-        public Dictionary<string, BelriniaPurchaseData> purchases;
+        public Dictionary<string, PnxPurchaseData> purchases;
         public string street;
         public string updated_time;
         public string username;
     }
 
     public abstract class PnxPurchaseRecord {
-        public Dictionary<string, BelriniaPurchaseData> purchases;
+        public Dictionary<string, PnxPurchaseData> purchases;
     }
 
-    public abstract class BelriniaPurchaseData {
+    public abstract class PnxPurchaseData {
         public int count;
         public int date;
         public bool duplicate;
@@ -428,7 +428,7 @@ filter: progid:DXImageTransform.Microsoft.gradient( startColorstr='#f0f0f0', end
 	-moz-border-radius: 10px;
 	border-radius: 10px;
 }
-span.BelriniaFacebookPicture img {
+span.PnxFacebookPicture img {
     vertical-align: middle;
 }
 
