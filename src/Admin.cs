@@ -17,7 +17,7 @@ namespace LanneVan
         {
             ThemeBase.AppUri = Dirt.AppUrl;
 
-            if ( (object)opts.style != null ) Css.AddStyleOnce( opts.style, opts.style );
+            if ( opts.style != null ) Css.AddStyleOnce( opts.style, opts.style );
 
             jQuery.Select("#ChangeStatusBtn").Click(ChangeStatus);
             jQuery.Select("#LookUpUserBtn").Click(LookupUser);
@@ -73,7 +73,7 @@ namespace LanneVan
                 .AddDx(aw =>
                     {
                         dr = (FbDataResult)aw.Result;
-                        if ( (object)dr.error != null )
+                        if ( dr.error != null )
                         {
                             ShowError( dr.error.message );
                             aw.Abort();
@@ -92,7 +92,7 @@ namespace LanneVan
                 .AddDx(aw =>
                     {
                         var data = (PnxUserData)aw.Result;
-                        if ((object)data.id == null) jQuery.Extend(data, dr);
+                        if (data.id == null) jQuery.Extend(data, dr);
                         jQuery.Select("#Dump").Html(data.PrettyJson());
                     })
                 .Commit();
@@ -234,7 +234,7 @@ namespace LanneVan
             jQuery.Ajax( new jQueryAjaxOptions
                 { 
                     Url = Uri.Join( Dirt.AppUrl, "AuthAdmin.php" ),
-                    Data = FileBlobBase.PhpData( new Dictionary( "password", (string)Storage.GetSession(AdminPasswordKey)) ),
+                    Data = FileBlobBase.PhpData( new Dictionary( "password", Storage.GetSession(AdminPasswordKey)) ),
                     DataType = "json",
                     Success = delegate( object data, string textStatus, jQueryXmlHttpRequest request )
                     {

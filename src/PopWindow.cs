@@ -61,9 +61,9 @@ namespace LanneVan
             _returned = false;
 
             // Center on screen
-            int top = (int)Math.Max((int)Script.Literal("window.screenY || window.screenTop") + (int)jQuery.Window.GetHeight() / 2 - this.Opt.height / 2, 0);
+            int top = (int)Math.Max((int)Script.Literal("window.screenY || window.screenTop") + jQuery.Window.GetHeight() / 2 - this.Opt.height / 2, 0);
 
-            int left = (int)Math.Max((int)Script.Literal("window.screenX || window.screenLeft") + (int)jQuery.Window.GetWidth() / 2 - this.Opt.width / 2, 0);
+            int left = (int)Math.Max((int)Script.Literal("window.screenX || window.screenLeft") + jQuery.Window.GetWidth() / 2 - this.Opt.width / 2, 0);
 
             // Opts set --- open the window as we wish (need to have width:height defaults supplied)
             win = Window.Open(Opt.url, "pnxpopwin", String.Format("toolbar=0,status=0,top={0},left={1},width={2},height={3},scrollbars=1", top, left, Opt.width, Opt.height));
@@ -140,7 +140,7 @@ namespace LanneVan
                     fn(this);
                     break;
                 default:
-                    jQuery.Extend(true, this, (PopOptions)(object)fn);
+                    jQuery.Extend(true, this, fn);
                     break;
             }
             return this;

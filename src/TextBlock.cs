@@ -38,7 +38,7 @@ namespace LanneVan
         private string _frontFont = "LondrinaShadow";
         private int _height = 26;
         private jQueryObject _div;
-        private jQueryObject _frntEl;
+        private jQueryObject _frontEl;
         private double _lineHeight = 1;
         private int _marginLeft = 50;
         private int _marginTop;
@@ -49,12 +49,12 @@ namespace LanneVan
         private int _width = 300;
         #endregion
         private jQueryObject BackEl { get {
-            return TextBlock.DualFonts[this._frontFont] != null ? this._backEl : this._frntEl;
+            return TextBlock.DualFonts[this._frontFont] != null ? this._backEl : this._frontEl;
         } }
 
         public TextBlock FromTextareas(jQueryObject el, jQueryObject backEl, jQueryObject imgEl)
         {
-            this._frntEl = el;
+            this._frontEl = el;
             this._backEl = backEl;
 
             jQueryObject divEl = el.Closest("div");
@@ -66,7 +66,7 @@ namespace LanneVan
             jQuery.Select(".TextBlock").Remove();
             this._frontFont = el.GetCSS("font-family");
             this._fontSize = el.GetCSS("font-size").ParseInt();
-            this._frameWidth = ((string)(imgEl.GetCSS("border-top-width") ?? "0")).ParseInt() + 0;
+            this._frameWidth = (imgEl.GetCSS("border-top-width") ?? "0").ParseInt();
 
             this._div = jQuery.FromHtml("<div class='TextBlock'/>")
                 .AppendTo(el.OffsetParent())

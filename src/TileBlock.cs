@@ -45,8 +45,8 @@ div.TextBlock>div {
                 this.Tile.blocks.Add(block.Block);
             }
 
-            jQueryObject answerEl = list[0].Find(".TileBack");
-            int frameWidth = (((string) answerEl.GetCSS("border-top-width")) ?? "0").ParseInt() + 0;
+            jQueryObject backEl = list[0].Find(".TileBack");
+            int frameWidth = (backEl.GetCSS("border-top-width") ?? "0").ParseInt();
             jQueryPosition pos = tile.Position();
             this.Tile.top = pos.Top;
             this.Tile.left = pos.Left;
@@ -54,7 +54,7 @@ div.TextBlock>div {
             this.Tile.height = tile.GetHeight();
             this.Tile.quality = 75;
             this.Tile.frameWidth = frameWidth;
-            this.Tile.frameColor = new NColor().Parse(answerEl.GetCSS("border-top-color")).ToPhpa();
+            this.Tile.frameColor = new NColor().Parse(backEl.GetCSS("border-top-color")).ToPhpa();
             this.Tile.frameRadius = 0;
         }
 

@@ -44,7 +44,7 @@ namespace LanneVan
                 .AddDx(aw =>
                 {
                     // Catch the image descriptions for rendering
-                    var files = (Dictionary<string, FileEntry>)(object)aw.Result;
+                    var files = (Dictionary<string, FileEntry>)aw.Result;
 
                     // Render the image icons
                     FillElement(el, files, fn);
@@ -83,9 +83,8 @@ namespace LanneVan
 
 
                 // Dress up dirs as file entries
-                foreach (string x in result.dirs)
+                foreach (string file in result.dirs)
                 {
-                    var file = x;
                     files[file] = new FileEntry();
                     files[file].isDir = true;
                     files[file].path = file;
@@ -93,9 +92,8 @@ namespace LanneVan
 
                 // Process each of the files, with parallel list of sizes 
                 var i = 0;
-                foreach (string x in result.files)
+                foreach (string file in result.files)
                 {
-                    var file = x;
                     files[file] = new FileEntry();
                     files[file].isDir = false;
 

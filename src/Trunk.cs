@@ -87,7 +87,7 @@ namespace LanneVan
 				Url = Uri.App("Ping.php"),
 				DataType = "jsonp",
 				Data = Nsb.Classes.FileBlobBase.PhpData(new Dictionary(
-					"UserId", ((dynamic)PnxUser.UserInstance.UserData.id ?? "GU1"),
+					"UserId", PnxUser.UserInstance.UserData.id ?? "GU1",
 					"Item", item,
 					"Utc", new Date().GetTime(),
 					"Data", msg ?? ""

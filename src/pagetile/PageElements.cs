@@ -91,9 +91,9 @@ namespace LanneVan
 
         static jQueryObject Spread(string selector)
         {
-            jQueryObject slctd = jQuery.Select(selector);
+            jQueryObject selected = jQuery.Select(selector);
             return jQuery.FromHtml("<div class='PnxSpreader'/>")
-                .Append(slctd.Children()).AppendTo(slctd);
+                .Append(selected.Children()).AppendTo(selected);
         }
         public string TileText
         {
@@ -115,13 +115,13 @@ namespace LanneVan
                 .FromHtml("<div class='TileBack'/>")
                 .AppendTo(EditArea);
 
-            jQueryObject boopity = jQuery
+            jQueryObject tileImgEl = jQuery
 				.FromHtml("<img/>")
                 .AppendTo(Background)
                 .Attribute("src", Uri.Join(Dirt.PluginUrl, "images/templates/bloom.jpg"))
 				.Bind("error", OnImgBrokenEv)
 				.Bind("load", OnImgLoadEv);
-			ImgManager.TileImg = new TileImg(boopity);
+			ImgManager.TileImg = new TileImg(tileImgEl);
 
             _txDiv2 = jQuery.FromHtml("<div class='TxDiv'/>").AppendTo(EditArea);
             _txDiv1 = jQuery.FromHtml("<div class='TxDiv'/>").AppendTo(EditArea);
@@ -185,18 +185,18 @@ namespace LanneVan
 
             Defer(delegate
             {
-                WpOptions boptions = Dollop.GetOpts("#ShareTile");
+                WpOptions shareOpts = Dollop.GetOpts("#ShareTile");
                 Dollop.GetDollop("#ShareTile").OuterElement.Remove();
                 SharePanel = jQuery.FromHtml("<div id='ShareTile'/>")
-                    .Html(boptions.content)
+                    .Html(shareOpts.content)
                     .AppendTo(Share)
                     .Hide();
 
                 Dollop.ReScrobble(SharePanel);
             });
 
-            Sizor sizerslizer = Sizor.AttachTo(EditArea);
-            sizerslizer.minwidth = sizerslizer.minheight = MinimumImageSize;
+            Sizor sizor = Sizor.AttachTo(EditArea);
+            sizor.minwidth = sizor.minheight = MinimumImageSize;
 
             DropTarget.Listen(jQuery.FromElement(Document.Body), DropImage);
         }
