@@ -413,7 +413,6 @@ sealed class Emitter
 				if (ma.Expression is TypeOfExpressionSyntax to && ma.Name.Identifier.Text == "FullName")
 					return Str(FullName(model.GetTypeInfo(to.Type).Type));
 				var ms = Symbol(ma);
-				if (ms == null && model.GetTypeInfo(ma.Expression).Type?.TypeKind == TypeKind.Dynamic) return Wrap(ma.Expression) + "." + ma.Name.Identifier.Text;
 				return MemberRef(ma, ms, () => ma.Expression is BaseExpressionSyntax ? "super" : Wrap(ma.Expression));
 			case MemberBindingExpressionSyntax mb:
 				return MemberRef(mb, Symbol(mb), () => _cond);
@@ -535,8 +534,8 @@ sealed class Emitter
 	string Invoke(InvocationExpressionSyntax inv)
 	{
 		var model = Model(inv);
-		var m = Target(inv, inv.ArgumentList, out var args);
-		if (m == null) return Wrap(inv.Expression) + "(" + string.Join(", ", inv.ArgumentList.Arguments.Select(a => Expr(a.Expression))) + ")";
+		var m = Target(inv, out var args);
+		if (m == null) throw Fail(inv, "cannot resolve the called method");
 		if (m.Name == "Literal" && m.ContainingType.Name == "Script" && m.ContainingNamespace.ToDisplayString() == "System")
 			return model.GetConstantValue(inv.ArgumentList.Arguments[0].Expression).Value is string lit
 				? "(" + lit + ")" : throw Fail(inv, "Script.Literal needs a constant string");
@@ -563,20 +562,16 @@ sealed class Emitter
 		return (def.IsStatic ? TypeRef(def.ContainingType) : recv) + "." + call;
 	}
 
-	// the called method or constructor and its arguments; a call with a dynamic argument has no operation,
-	// only its one candidate
-	IMethodSymbol Target(SyntaxNode node, ArgumentListSyntax argList, out List<(IParameterSymbol P, string Js)> args)
+	// the called method or constructor and its arguments
+	IMethodSymbol Target(SyntaxNode node, out List<(IParameterSymbol P, string Js)> args)
 	{
-		var model = Model(node);
-		switch (model.GetOperation(node))
+		switch (Model(node).GetOperation(node))
 		{
 			case IInvocationOperation io: args = ArgJs(io.Arguments); return io.TargetMethod;
 			case IObjectCreationOperation o: args = ArgJs(o.Arguments); return o.Constructor;
 		}
-		var si = model.GetSymbolInfo(node);
-		var m = (si.Symbol ?? (si.CandidateSymbols.Length == 1 ? si.CandidateSymbols[0] : null)) as IMethodSymbol;
-		args = m == null ? null : SyntaxArgs(m, argList);
-		return m;
+		args = null;
+		return null;
 	}
 
 	string Receiver(ExpressionSyntax target) => target switch
@@ -594,7 +589,7 @@ sealed class Emitter
 		var type = model.GetTypeInfo(oc).Type as INamedTypeSymbol;
 		if (type?.TypeKind == TypeKind.Delegate) return Expr(oc.ArgumentList.Arguments[0].Expression);
 		if (type == null) throw Fail(oc, "cannot resolve the created type");
-		var ctor = Target(oc, oc.ArgumentList, out var args);
+		var ctor = Target(oc, out var args);
 		if (args == null) throw Fail(oc, "cannot resolve the constructor");
 		var tpl = ctor == null ? null : Attr(ctor, "InlineCode");
 		var js = tpl != null ? Inline(tpl, "", args) : "new " + TypeRef(type) + "(" + CallArgs(args, IsImported(type)) + ")";
@@ -639,22 +634,6 @@ sealed class Emitter
 		})).ToList();
 
 	string OpExpr(SyntaxNode s) => s is ArgumentSyntax a ? Expr(a.Expression) : Expr((ExpressionSyntax)s);
-
-	/// <summary>Positional mapping for dynamically bound calls (a `dynamic` argument).</summary>
-	List<(IParameterSymbol P, string Js)> SyntaxArgs(IMethodSymbol m, ArgumentListSyntax list)
-	{
-		var args = list?.Arguments.ToList() ?? new List<ArgumentSyntax>();
-		if (args.Any(a => a.NameColon != null)) throw Fail(list, "named arguments in a dynamic call are not supported");
-		var result = new List<(IParameterSymbol, string)>();
-		for (var i = 0; i < m.Parameters.Length; i++)
-		{
-			var p = m.Parameters[i];
-			if (p.IsParams && !(args.Count == m.Parameters.Length && Model(list).GetTypeInfo(args[i].Expression).Type is IArrayTypeSymbol))
-				result.Add((p, "[" + string.Join(", ", args.Skip(i).Select(a => Expr(a.Expression))) + "]"));
-			else result.Add((p, i < args.Count ? Expr(args[i].Expression) : null));
-		}
-		return result;
-	}
 
 	string CallArgs(List<(IParameterSymbol P, string Js)> args, bool imported)
 	{
