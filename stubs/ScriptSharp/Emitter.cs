@@ -590,8 +590,8 @@ sealed class Emitter
 		if (type?.TypeKind == TypeKind.Delegate) return Expr(oc.ArgumentList.Arguments[0].Expression);
 		if (type == null) throw Fail(oc, "cannot resolve the created type");
 		var ctor = Target(oc, out var args);
-		if (args == null) throw Fail(oc, "cannot resolve the constructor");
-		var tpl = ctor == null ? null : Attr(ctor, "InlineCode");
+		if (ctor == null) throw Fail(oc, "cannot resolve the constructor");
+		var tpl = Attr(ctor, "InlineCode");
 		var js = tpl != null ? Inline(tpl, "", args) : "new " + TypeRef(type) + "(" + CallArgs(args, IsImported(type)) + ")";
 		var init = oc.Initializer;
 		if (init == null || init.Expressions.Count == 0) return js;
